@@ -150,6 +150,16 @@ public class SentinelTests
         host.run(2f);
         Assert.True(host.player.isPlayerDead);
         Assert.Equal(0, host.round.livingPlayers);
+
+        // A miss, past the floor's edge: the impact lies 10 units along the shot from its start.
+        host = new Host();
+        sentinel = host.spawn();
+        sentinel.transform.position = new Vector3(1000f, 0f, 0f);
+        host.run(0.1f);
+        stun(host, sentinel, 0.5f);
+        SentinelGunTracer miss = Engine.scene.Select(g => g.GetComponent<SentinelGunTracer>()).First(t => t != null);
+        host.run(0.05f);
+        Assert.Equal(10f, Vector3.Distance(miss.StartPos, miss.transform.Find("bullet_impact").position), 0.02f);
     }
 
     [Fact]
@@ -179,6 +189,14 @@ public class SentinelTests
         sentinel.SpeedIncreaseRate = 100f;
         host.run(1f);
         Assert.Equal(16f, sentinel.agent.speed);
+
+        // A second chase starts slow again.
+        sentinel.SpeedIncreaseRate = 1f;
+        sentinel.SwitchToBehaviourState(0);
+        host.run(0.1f);
+        stun(host, sentinel, 0.2f);
+        host.run(0.5f);
+        Assert.True(sentinel.agent.speed < 1f);
     }
 
     [Fact]
@@ -195,8 +213,13 @@ public class SentinelTests
         drive(host, sentinel, 0.15f, 40);
         float speed = sentinel.agent.speed;
         string log = LoadingTests.log(() => drive(host, sentinel, 0.05f, 1));
-        Assert.Contains("Camera shake", log);
+        Assert.Contains("Camera shake: Big", log);
         Assert.Equal(speed * 0.2f, sentinel.agent.speed, 0.05f);
+
+        // Between 15 and 24 units away: the small shake
+        host.player.transform.position = new Vector3(12f, 0f, -20f);
+        drive(host, sentinel, 0.15f, 40);
+        Assert.Contains("Camera shake: Small", LoadingTests.log(() => drive(host, sentinel, 0.05f, 1)));
     }
 
     [Fact]

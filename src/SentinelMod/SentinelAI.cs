@@ -315,6 +315,7 @@ namespace SentinelMod
 
                             agent.stoppingDistance = 0.5f;
                             agent.speed = 0f;
+                            agentSpeedWithNegative = 0f;
                         }
                         // Only the owner, when not stunned, tracks targets; other clients just
                         // mirror the state.
@@ -481,8 +482,8 @@ namespace SentinelMod
                 }
                 else
                 {
-                    // A miss gives a point 10 units along the shot direction.
-                    tracerScript.EndHitPos = (Barrel.transform.up * 1f + Barrel.transform.forward * randSpace.y + Barrel.transform.right * randSpace.x)*10f;
+                    // A miss gives a point 10 units along the shot from its start.
+                    tracerScript.EndHitPos = tracerScript.StartPos + (Barrel.transform.up * 1f + Barrel.transform.forward * randSpace.y + Barrel.transform.right * randSpace.x)*10f;
                 }
             }
         }
@@ -538,11 +539,11 @@ namespace SentinelMod
                         {
                             // The server sends straight to clients, and other owners route through
                             // the server.
-                            CollideWithWallServerRpc();
+                            CollideWithWallClientRpc();
                         }
                         else
                         {
-                            CollideWithWallClientRpc();
+                            CollideWithWallServerRpc();
                         }
                     }
                     // A wall hit cuts the built-up chase speed to 20%.
@@ -591,15 +592,15 @@ namespace SentinelMod
         [ClientRpc]
         public void CollideWithWallClientRpc()
         {
-            // Closer than 15 gives a small shake; 15 to 24 gives a big one.
+            // Closer than 15 gives a big shake; 15 to 24 gives a small one.
             float dist = Vector3.Distance(GameNetworkManager.Instance.localPlayerController.transform.position, transform.position);
             if (dist < 15f)
             {
-                HUDManager.Instance.ShakeCamera(ScreenShakeType.Small);
+                HUDManager.Instance.ShakeCamera(ScreenShakeType.Big);
             }
             else if (dist < 24f)
             {
-                HUDManager.Instance.ShakeCamera(ScreenShakeType.Big);
+                HUDManager.Instance.ShakeCamera(ScreenShakeType.Small);
             }
         }
 
