@@ -29,8 +29,12 @@ namespace UnityEngine
                     Transform t = prefab.transform;
                     foreach (string n in parts[0].Trim().Split('/'))
                     {
-                        Transform child = t.Find(n) ?? new GameObject(n, false).transform;
-                        child.parent = t;
+                        Transform child = t.Find(n);
+                        if (child == null)
+                        {
+                            child = new GameObject(n, false).transform;
+                            child.parent = t;
+                        }
                         t = child;
                     }
                     target = t.gameObject;
