@@ -304,6 +304,16 @@ public class SentinelTests
         host.run(0.1f);
         Assert.False(animator.GetBool("dancing"));
         Assert.False(animator.GetBool("breakdance"));
+
+        // Switched off inside, it still leaves the count; switched on inside, it never joined it.
+        trigger.SendMessage("OnTriggerEnter", first);
+        host.boombox.isPlayingMusic = false;
+        trigger.SendMessage("OnTriggerExit", first);
+        Assert.Equal(0, sentinel.boomboxInRange);
+        trigger.SendMessage("OnTriggerEnter", first);
+        host.boombox.isPlayingMusic = true;
+        trigger.SendMessage("OnTriggerExit", first);
+        Assert.Equal(0, sentinel.boomboxInRange);
     }
 
     [Fact]

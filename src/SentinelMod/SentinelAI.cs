@@ -673,7 +673,7 @@ namespace SentinelMod
 
         public override void KillEnemy(bool destroy = false)
         {
-            base.KillEnemy();
+            base.KillEnemy(destroy);
         }
 
         public override void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)

@@ -4,6 +4,7 @@ using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;
 using System;
+using System.Collections.Generic;
 using Random = UnityEngine.Random;
 
 namespace SentinelMod
@@ -14,12 +15,15 @@ namespace SentinelMod
     /// </summary>
     public class SentinelBoomboxTrigger: MonoBehaviour
     {
+        // The boomboxes counted on entering, so each leaves the count as it came in.
+        private HashSet<BoomboxItem> countedBoomboxes = new HashSet<BoomboxItem>();
+
         void OnTriggerEnter(Collider collider)
         {
             if(collider.gameObject.GetComponent<BoomboxItem>() == null) return;
-            // Enter and exit check isPlayingMusic at that moment, so a boombox whose music starts
-            // or stops while inside shifts the count.
-            if (collider.gameObject.GetComponent<BoomboxItem>().isPlayingMusic)
+            // A boombox counts if playing as it enters, until it leaves; music that starts or
+            // stops while inside changes nothing.
+            if (collider.gameObject.GetComponent<BoomboxItem>().isPlayingMusic && countedBoomboxes.Add(collider.gameObject.GetComponent<BoomboxItem>()))
             {
                 transform.parent.gameObject.GetComponent<SentinelAI>().boomboxInRange++;
                 Debug.Log("Sentinel started dancing to boombox audio :D");
@@ -29,7 +33,7 @@ namespace SentinelMod
         void OnTriggerExit(Collider collider)
         {
             if (collider.gameObject.GetComponent<BoomboxItem>() == null) return;
-            if (collider.gameObject.GetComponent<BoomboxItem>().isPlayingMusic)
+            if (countedBoomboxes.Remove(collider.gameObject.GetComponent<BoomboxItem>()))
             {
                 transform.parent.gameObject.GetComponent<SentinelAI>().boomboxInRange--;
                 Debug.Log("Sentinel stopped dancing to boombox audio :(");
