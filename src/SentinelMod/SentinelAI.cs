@@ -502,7 +502,7 @@ namespace SentinelMod
                 // to 0.1..6.
                 creatureAnimator.SetFloat("speedMultiplier", Mathf.Clamp(averageVelocity / 12f * 2.5f, 0.1f, 6f));
                 // Frame speed, scaled up by 1.4.
-                float vsdf = ((transform.position - previousPosition).magnitude / (Time.deltaTime / 1.4f));
+                float currentVelocity = ((transform.position - previousPosition).magnitude / (Time.deltaTime / 1.4f));
                 if (velocityInterval <= 0f)
                 {
                     previousVelocity = averageVelocity;
@@ -512,11 +512,11 @@ namespace SentinelMod
                     // it becomes an average weighted a third toward each new sample.
                     if(velocityAverageCount > 5f)
                     {
-                        averageVelocity += (vsdf - averageVelocity) / 3f;
+                        averageVelocity += (currentVelocity - averageVelocity) / 3f;
                     }
                     else
                     {
-                        averageVelocity += vsdf;
+                        averageVelocity += currentVelocity;
                         if(velocityAverageCount == 2f)
                         {
                             averageVelocity /= velocityAverageCount;
@@ -529,7 +529,7 @@ namespace SentinelMod
                 }
                 // A sudden drop from average speed while chasing counts as a wall hit; the drop
                 // must exceed 2, or 17% of the current speed if larger.
-                if (IsOwner && averageVelocity - vsdf > Mathf.Clamp(vsdf * 0.17f, 2f, 100f) && vsdf > 3f && currentBehaviourStateIndex == 1)
+                if (IsOwner && averageVelocity - currentVelocity > Mathf.Clamp(currentVelocity * 0.17f, 2f, 100f) && currentVelocity > 3f && currentBehaviourStateIndex == 1)
                 {
                     // Shakes fire at most every 0.5 s, while the speed cut still applies each
                     // time.
