@@ -208,12 +208,12 @@ namespace SentinelMod
             creatureAnimator.SetBool("left_arm_crawl", Physics.Linecast(transform.position + Vector3.up * 0.15f, transform.position + Vector3.up * 0.15f + transform.right * -4f, StartOfRound.Instance.collidersAndRoomMask));
             creatureAnimator.SetBool("right_arm_crawl", Physics.Linecast(transform.position + Vector3.up * 0.15f, transform.position + Vector3.up * 0.15f + transform.right * 4f, StartOfRound.Instance.collidersAndRoomMask));
 
-            RaycastHit vec;
-            if(Physics.Raycast(transform.position + Vector3.up * 1.5f, transform.up * -1f, out vec, Mathf.Infinity, StartOfRound.Instance.collidersAndRoomMask))
+            RaycastHit hit;
+            if(Physics.Raycast(transform.position + Vector3.up * 1.5f, transform.up * -1f, out hit, Mathf.Infinity, StartOfRound.Instance.collidersAndRoomMask))
             {
                 // Only the horizontal part of the floor normal is kept; its x plus z, doubled and
                 // clamped to -1..1, drives the slope pose and its layer weight.
-                slope = new Vector3(vec.normal.x, 0, vec.normal.z);
+                slope = new Vector3(hit.normal.x, 0, hit.normal.z);
                 creatureAnimator.SetFloat("updown", Mathf.Clamp((slope.x + slope.z) * 2f, -1f, 1f));
                 creatureAnimator.SetLayerWeight(3, Mathf.Clamp(Mathf.Abs((slope.x + slope.z) * 2f), 0f, 1f));
             }
@@ -464,12 +464,12 @@ namespace SentinelMod
                 tracerScript.StartPos = Barrel.transform.position + Barrel.transform.up * -2f;
                 tracerScript.deleteTime = Time.fixedTime + 0.7f;
                 //hit the player if sentinel decides to terminate target
-                RaycastHit vec;
+                RaycastHit hit;
                 // The ray uses the barrel's up axis plus spread as the firing direction.
-                if(Physics.Raycast(Barrel.transform.position + Barrel.transform.up * -2f, Barrel.transform.up * 1f + Barrel.transform.forward * randSpace.y + Barrel.transform.right * randSpace.x, out vec, Mathf.Infinity, StartOfRound.Instance.collidersRoomMaskDefaultAndPlayers))
+                if(Physics.Raycast(Barrel.transform.position + Barrel.transform.up * -2f, Barrel.transform.up * 1f + Barrel.transform.forward * randSpace.y + Barrel.transform.right * randSpace.x, out hit, Mathf.Infinity, StartOfRound.Instance.collidersRoomMaskDefaultAndPlayers))
                 {
-                    tracerScript.EndHitPos = vec.point;
-                    PlayerControllerB pc = vec.collider.gameObject.GetComponent<PlayerControllerB>();
+                    tracerScript.EndHitPos = hit.point;
+                    PlayerControllerB pc = hit.collider.gameObject.GetComponent<PlayerControllerB>();
                     if(pc != null)
                     {
                         timeSinceHittingPlayer = 0f;
