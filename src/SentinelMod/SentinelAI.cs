@@ -126,7 +126,7 @@ namespace SentinelMod
                 case 0:
                     if (!searchForPlayers.inProgress)
                     {
-                        StartSearch(base.transform.position, searchForPlayers);
+                        StartSearch(transform.position, searchForPlayers);
                         Debug.Log($"Sentinel: Started new search; is searching?: {searchForPlayers.inProgress}");
                     }
                     break;
@@ -264,7 +264,7 @@ namespace SentinelMod
                         checkLineOfSightInterval = 0f;
                         PlayerControllerB playerControllerB;
                         // A player who stunned the robot is noticed at once, at full notice.
-                        if ((bool)stunnedByPlayer)
+                        if (stunnedByPlayer)
                         {
                             playerControllerB = stunnedByPlayer;
                             noticePlayerTimer = 1f;
@@ -334,7 +334,7 @@ namespace SentinelMod
                             if (lostPlayerInChase)
                             {
                                 PlayerControllerB playerControllerB = CheckLineOfSightForPlayer(55f, 60);
-                                if ((bool)playerControllerB)
+                                if (playerControllerB)
                                 {
                                     noticePlayerTimer = 0f;
                                     lostPlayerInChase = false;
